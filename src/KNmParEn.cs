@@ -34,11 +34,10 @@ namespace KNmParEnBD
             // Login replays g_data_in, the input of the last ProgramLogin call. If no login has
             // happened yet it is null, and the cast inside ProgramLogin turns that into a null
             // array sent to the service.
-            if (this.ProgramLogin(this.g_data_in, out this.g_data_out, out this.g_Txterror) == 1)
+            if (this.ProgramLogin(this.g_data_in, out this.g_data_out, out this.g_Txterror) != 1)
             {
-                // Only a return of 1 is treated as a failed login. A CommunicationException or
-                // TimeoutException during the relogin makes ProgramLogin return 0, so that failure
-                // falls through and the caller's retry runs on the new channel anyway.
+                // Any return but 1 is a failed login, including the 0 that a CommunicationException
+                // or TimeoutException during the relogin makes ProgramLogin return.
                 throw new COMException(this.g_Txterror);
             }
         }

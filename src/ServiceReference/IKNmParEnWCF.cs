@@ -21,6 +21,7 @@ namespace KNmParEnBD.ServiceReference {
         object AS_DataRequest(string ProviderName, object[] Data);
         
         [System.ServiceModel.OperationContractAttribute(Action="http://kactus/IKNmParEnWCF/AS_GetProviderNames", ReplyAction="http://kactus/IKNmParEnWCF/AS_GetProviderNamesResponse")]
+        [System.ServiceModel.ServiceKnownType(typeof(object[]))]
         object AS_GetProviderNames();
         
         [System.ServiceModel.OperationContractAttribute(Action="http://kactus/IKNmParEnWCF/AS_GetParams", ReplyAction="http://kactus/IKNmParEnWCF/AS_GetParamsResponse")]
