@@ -67,8 +67,7 @@ namespace KNmParEnBD
         {
             try
             {
-                // A null result is returned to COM as DBNull.Value rather than null, and the retry
-                // paths below keep the same mapping.
+                // A null result is returned to COM as DBNull.Value rather than null.
                 object _value = com.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData);
                 if (_value == null)
                 {
@@ -80,28 +79,17 @@ namespace KNmParEnBD
             {
                 throw new COMException(ex.Message);
             }
-            catch (CommunicationException)
+            catch (CommunicationException ex)
             {
-                // CommunicationException and TimeoutException each get exactly one reconnect and
-                // retry. An exception from the retry is not caught by the sibling handlers here,
-                // so it reaches the COM caller unwrapped.
+                // CommunicationException and TimeoutException rebuild the channel and log in again,
+                // but the delta is not sent a second time: the server may already have applied it.
                 InicializaServer();
-                var retry = com.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData);
-                if (retry == null)
-                {
-                    return DBNull.Value; ;
-                }
-                return retry;
+                throw new COMException(ex.GetType().FullName + Message);
             }
-            catch (TimeoutException)
+            catch (TimeoutException ex)
             {
                 InicializaServer();
-                var retry = com.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData); 
-                if (retry == null)
-                {
-                    return DBNull.Value; ;
-                }
-                return retry;
+                throw new COMException(ex.GetType().FullName + Message);
             }
             catch (Exception ex)
             {
@@ -544,26 +532,17 @@ namespace KNmParEnBD
                 throw new COMException(ex.Message);
 
             }
-            catch (CommunicationException)
+            catch (CommunicationException ex)
             {
+                // The channel is rebuilt and logged in again, but the SQL is not sent a second time:
+                // the server may already have run it.
                 InicializaServer();
-                // The input is cast again inside the handler because the variables from the try
-                // block are not in scope here. The SQL is sent a second time after logging in
-                // again.
-                object[] arrData = (object[])pDataIN;
-                object[] arrDataOut;
-                int retry= com.EjecutarSQL(arrData, out arrDataOut, out pStError);
-                pDataOUT = arrDataOut;
-                return retry;
+                throw new COMException(ex.GetType().FullName + "  " + Message);
             }
-            catch (TimeoutException )
+            catch (TimeoutException ex)
             {
                 InicializaServer();
-                object[] arrData = (object[])pDataIN;
-                object[] arrDataOut;
-                int retry = com.EjecutarSQL(arrData, out arrDataOut, out pStError);
-                pDataOUT = arrDataOut;
-                return retry;
+                throw new COMException(ex.GetType().FullName + "  " + Message);
             }
             catch (Exception ex)
             {

@@ -180,9 +180,16 @@ namespace KNmParEnBD.Tests
                 cliente.Generic(DBNull.Value, out datos);
                 Assert.Equal("ADMIN", ((object[])datos)[0]);
 
+                // SQL and updates are not sent again, as the server may have run them; the channel is rebuilt.
                 propio.Detener();
                 propio.Iniciar();
-                Assert.Single(Sql(cliente, "SELECT * FROM USUARIOS WHERE USUARIO = @p0", "ADMIN"));
+                Assert.Throws<COMException>(() => cliente.EjecutarSQL(new object[] { "INSERT INTO RMT VALUES ('01', 'x')" }, out object salida, out string error));
+                propio.Detener();
+                propio.Iniciar();
+                int errores;
+                object propietario = null;
+                Assert.Throws<COMException>(() => cliente.AS_ApplyUpdates("RMT", new object[] { new object[] { "01", "y" } }, 0, out errores, ref propietario));
+                Assert.Empty(Sql(cliente, "SELECT * FROM RMT"));
 
                 propio.Detener();
                 Assert.Throws<COMException>(() => Registros(cliente, "EMPLEADOS", -1, out devueltos, "", ref parametros));
