@@ -28,8 +28,7 @@ namespace KNmParEnBD
         /// </summary>
         private void InicializaServer()
         {
-            // Set_Appserver replaces the channel field, so the old channel is dropped without
-            // being closed or aborted; only Dispose tears down a channel.
+            // Set_Appserver aborts the old channel before it replaces the channel field.
             Set_Appserver(this.g_valueA, this.g_valueB);
             // Login replays g_data_in, the input of the last ProgramLogin call. If no login has
             // happened yet it is null, and the cast inside ProgramLogin turns that into a null
@@ -49,6 +48,8 @@ namespace KNmParEnBD
         {
             this.g_valueA = valueA;
             this.g_valueB = valueB;
+            if (com != null)
+                ((IClientChannel)com).Abort();
 
             ServiceWrapper<IKNmParEnWCF> sw = new ServiceWrapper<IKNmParEnWCF>(valueA, valueB);
             com = sw.Channel;
