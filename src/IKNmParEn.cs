@@ -16,7 +16,7 @@ namespace KNmParEnBD
         /// This must be called before any other member, because the class constructor leaves the
         /// channel null.
         /// </summary>
-        void Set_Appserver(string valueA , string valueB);
+        void Set_Appserver(string host , string port);
         int ProgramLogin(object p_data_in, out object p_data_out, out string p_txtError);
         int Generic(object pDataIN, out object pDataOUT);
         DateTime BuscarFechaServidor();

@@ -14,8 +14,8 @@ namespace KNmParEnBD
         private object g_data_in;
         private object g_data_out;
         private string g_Txterror;
-        private string g_valueA;
-        private string g_valueB;
+        private string g_host;
+        private string g_port;
 
         public KNmParEn()
         {
@@ -29,7 +29,7 @@ namespace KNmParEnBD
         private void InicializaServer()
         {
             // Set_Appserver aborts the old channel before it replaces the channel field.
-            Set_Appserver(this.g_valueA, this.g_valueB);
+            Set_Appserver(this.g_host, this.g_port);
             // Login replays g_data_in, the input of the last ProgramLogin call. If no login has
             // happened yet it is null, and the cast inside ProgramLogin turns that into a null
             // array sent to the service.
@@ -41,17 +41,17 @@ namespace KNmParEnBD
             }
         }
         /// <summary>
-        /// valueA and valueB are stored so that InicializaServer can rebuild the same channel after
+        /// host and port are stored so that InicializaServer can rebuild the same channel after
         /// a communication failure.
         /// </summary>
-        public void Set_Appserver(string valueA, string valueB)
+        public void Set_Appserver(string host, string port)
         {
-            this.g_valueA = valueA;
-            this.g_valueB = valueB;
+            this.g_host = host;
+            this.g_port = port;
             if (com != null)
                 ((IClientChannel)com).Abort();
 
-            ServiceWrapper<IKNmParEnWCF> sw = new ServiceWrapper<IKNmParEnWCF>(valueA, valueB);
+            ServiceWrapper<IKNmParEnWCF> sw = new ServiceWrapper<IKNmParEnWCF>(host, port);
             com = sw.Channel;
             
         }
