@@ -51,8 +51,7 @@ namespace KNmParEnBD
             if (com != null)
                 ((IClientChannel)com).Abort();
 
-            ServiceWrapper<IKNmParEnWCF> sw = new ServiceWrapper<IKNmParEnWCF>(host, port);
-            com = sw.Channel;
+            com = new ServiceWrapper<IKNmParEnWCF>(host, port).Channel;
             
         }
         private void OnChannelFaulted(object sender, EventArgs e)
@@ -72,7 +71,7 @@ namespace KNmParEnBD
                 object _value = com.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData);
                 if (_value == null)
                 {
-                    return DBNull.Value; ;
+                    return DBNull.Value;
                 }
                 return _value;
             }
@@ -470,8 +469,7 @@ namespace KNmParEnBD
             try
             {
                 object[] arrPrograma = (object[])pDataIN;
-                int salida = com.GenerarRMT(arrPrograma);
-                return salida;
+                return com.GenerarRMT(arrPrograma);
             }
             catch (FaultException ex)
             {
